@@ -1,0 +1,61 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Sylarel.Interop
+{
+    public static class Main
+    {
+        static IntPtr SylarelPtr;
+        static SylarelModule Module;
+
+        public static string ModuleName;
+        
+        public static bool EXTPROCS34(ref IntPtr init, ref IntPtr close, IntPtr sylarelPtr)
+                                        
+        {
+            try
+            {
+                SylarelPtr = sylarelPtr;
+
+                string moduleFile = typeof(Main).Assembly.Location;
+                ModuleName = System.IO.Path.GetFileNameWithoutExtension(moduleFile);
+                
+                Module = SylarelModule.Load(System.IO.Path.ChangeExtension(moduleFile, ".NETMODUL.DLL"));
+
+                if (Module.IsAvailable)
+                {
+                    init = Marshal.GetFunctionPointerForDelegate(new ModuleInitializeHandler(OnInit));
+                    close = IntPtr.Zero;
+                    return true;
+                }
+                Log.NotifyError("Geçersiz modül '" + moduleFile + "'");
+            }
+            catch (Exception e) { Log.Write(e); }
+
+            return false;
+        }
+
+        private static bool OnInit(IntPtr userName, IntPtr version, IntPtr language, IntPtr modulInfo,
+                                    IntPtr dllPath, IntPtr p3)
+            
+        {
+            try
+            {
+                Module.SetUserName(Marshal.PtrToStringAnsi(userName));
+                Module.SetVersion(Marshal.PtrToStringAnsi(version));
+                Module.SetLanguage(Marshal.PtrToStringAnsi(language));
+                Module.SetDllPath(Marshal.PtrToStringAnsi(dllPath));
+                Module.SetAppHandle(p3);
+                
+                return Module.Initialize(Marshal.GetObjectForIUnknown(SylarelPtr), modulInfo);
+            }
+            catch (Exception e) { Log.Write(e); }
+
+            return false;
+        }
+
+        private delegate Boolean ModuleInitializeHandler(IntPtr userName, IntPtr version, IntPtr language, IntPtr modulInfo,
+                                                            IntPtr dllPath, IntPtr p3);
+        private delegate bool ModuleCloseHandler(IntPtr p1, IntPtr p2, IntPtr p3);
+    }
+}
