@@ -10,6 +10,7 @@ namespace Sylarel.Interop
 
         public static string ModuleName;
         
+        [DllExport(EntryPoint = "EXTPROCS34")]
         public static bool EXTPROCS34(ref IntPtr init, ref IntPtr close, IntPtr sylarelPtr)
                                         
         {
