@@ -22,6 +22,9 @@ public class HostTests
         }
         if (removedFile != null)
             File.Delete(Path.Combine(dir, removedFile));
+        string logDir = Path.Combine(dir, "eventlog");
+        if (Directory.Exists(logDir))   // left by a run of the README's command in the host's folder
+            Directory.Delete(logDir, true);
 
         var info = new ProcessStartInfo("mono", "Host.exe " + arguments)
         {
@@ -30,13 +33,13 @@ public class HostTests
             RedirectStandardOutput = true
         };
         info.EnvironmentVariables["MONO_IOMAP"] = "all";
-        info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(dir, "eventlog");
+        info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + logDir;
 
         using (var process = Process.Start(info))
         {
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
-            string log = string.Join("\n", Directory.GetFiles(Path.Combine(dir, "eventlog"), "*.log", SearchOption.AllDirectories)
+            string log = string.Join("\n", Directory.GetFiles(logDir, "*.log", SearchOption.AllDirectories)
                                                   .Select(File.ReadAllText));
             Directory.Delete(dir, true);
             return Tuple.Create(process.ExitCode, output, log);
