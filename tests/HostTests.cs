@@ -6,9 +6,10 @@ using Xunit;
 
 public class HostTests
 {
-    // Copies the example host's installation to a fresh folder, takes out one file, runs Host.exe there under Mono
-    // and returns its exit code, what it printed and the event log's text.
-    static Tuple<int, string, string> RunHost(string arguments, string removedFile = null)
+    // Copies the example host's installation to a fresh folder, takes out one file or puts ByNameModule in the sample's
+    // place, with the dependency that it asks for under NETTOOLS, runs Host.exe there under Mono and returns its exit
+    // code, what it printed and the event log's text.
+    static Tuple<int, string, string> RunHost(string arguments, string removedFile = null, bool byNameModule = false)
     {
         string testsDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."));
         string hostDir = Path.Combine(testsDir, "../examples/Host", AppDomain.CurrentDomain.BaseDirectory.Substring(testsDir.Length + 1));
@@ -22,6 +23,12 @@ public class HostTests
         }
         if (removedFile != null)
             File.Delete(Path.Combine(dir, removedFile));
+        if (byNameModule)
+        {
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ByNameModule.dll"), Path.Combine(dir, "TELBEVEX3.NETMODUL.DLL"), true);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xunit.abstractions.dll"),
+                      Path.Combine(dir, "TOOLS/UTILS/NETTOOLS/xunit.abstractions.dll"));
+        }
         string logDir = Path.Combine(dir, "eventlog");
         if (Directory.Exists(logDir))   // left by a run of the README's command in the host's folder
             Directory.Delete(logDir, true);
@@ -54,6 +61,11 @@ public class HostTests
         Assert.Equal(0, run.Item1);
         Assert.Contains("Ali 1.0 TR", run.Item2);
         Assert.Contains("The dependency 'Sylarel.Interop.Modules.dll' has been loaded by modul loader.", run.Item3);
+
+        run = RunHost("Ali 1.0 TR", byNameModule: true);
+
+        Assert.Equal(0, run.Item1);
+        Assert.Contains("ITest", run.Item2);
     }
 
     [Fact]

@@ -7,6 +7,7 @@ namespace Sylarel.Interop
     {
         static IntPtr SylarelPtr;
         static SylarelModule Module;
+        static ModuleInitializeHandler InitHandler;     // kept alive for the host's calls to the init entry
 
         public static string ModuleName;
         
@@ -25,7 +26,7 @@ namespace Sylarel.Interop
 
                 if (Module.IsAvailable)
                 {
-                    init = Marshal.GetFunctionPointerForDelegate(new ModuleInitializeHandler(OnInit));
+                    init = Marshal.GetFunctionPointerForDelegate(InitHandler = new ModuleInitializeHandler(OnInit));
                     close = IntPtr.Zero;
                     return true;
                 }

@@ -132,7 +132,7 @@ namespace Sylarel.Interop
                                                 System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, @"TOOLS\UTILS\NETTOOLS"),
                                                 file, SearchOption.AllDirectories).FirstOrDefault();
 
-                            if (LoadAssembly(assemblyFile) == null)
+                            if ((assembly = LoadAssembly(assemblyFile)) == null)
                             {
                                 Log.WriteEntry("The dependency '" + file + "' cannot be found.", System.Diagnostics.EventLogEntryType.Warning);
                             }
