@@ -22,15 +22,15 @@ namespace Sylarel.Interop
         {
             MethodInfo method = null;
 
-            foreach (var mi_ in _ModuleBaseType.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic))
+            foreach (var methodInfo in _ModuleBaseType.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic))
             {
-                if (mi_.ReturnType == typeof(bool))
+                if (methodInfo.ReturnType == typeof(bool))
                 {
-                    var _params = mi_.GetParameters();
+                    var parameters = methodInfo.GetParameters();
 
-                    if (_params.Length == 1 && _params[0].ParameterType.Name.Equals("ISylarel"))
+                    if (parameters.Length == 1 && parameters[0].ParameterType.Name.Equals("ISylarel"))
                     {
-                        method = mi_;
+                        method = methodInfo;
                         break;
                     }
                 }
