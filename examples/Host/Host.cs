@@ -7,7 +7,7 @@ using Sylarel;
 
 public class Application : ISylarel
 {
-    private delegate bool ModuleInitializeHandler(IntPtr userName, IntPtr version, IntPtr language, IntPtr modulInfo,
+    private delegate bool ModuleInitializeHandler(IntPtr userName, IntPtr version, IntPtr language, IntPtr moduleInfo,
                                                     IntPtr dllPath, IntPtr appHandle);
 
     static int Main(string[] args)

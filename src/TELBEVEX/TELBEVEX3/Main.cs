@@ -37,8 +37,8 @@ namespace Sylarel.Interop
             return false;
         }
 
-        private static bool OnInit(IntPtr userName, IntPtr version, IntPtr language, IntPtr modulInfo,
-                                    IntPtr dllPath, IntPtr p3)
+        private static bool OnInit(IntPtr userName, IntPtr version, IntPtr language, IntPtr moduleInfo,
+                                    IntPtr dllPath, IntPtr appHandle)
             
         {
             try
@@ -47,17 +47,17 @@ namespace Sylarel.Interop
                 Module.SetVersion(Marshal.PtrToStringAnsi(version));
                 Module.SetLanguage(Marshal.PtrToStringAnsi(language));
                 Module.SetDllPath(Marshal.PtrToStringAnsi(dllPath));
-                Module.SetAppHandle(p3);
+                Module.SetAppHandle(appHandle);
                 
-                return Module.Initialize(Marshal.GetObjectForIUnknown(SylarelPtr), modulInfo);
+                return Module.Initialize(Marshal.GetObjectForIUnknown(SylarelPtr), moduleInfo);
             }
             catch (Exception e) { Log.Write(e); }
 
             return false;
         }
 
-        private delegate Boolean ModuleInitializeHandler(IntPtr userName, IntPtr version, IntPtr language, IntPtr modulInfo,
-                                                            IntPtr dllPath, IntPtr p3);
+        private delegate Boolean ModuleInitializeHandler(IntPtr userName, IntPtr version, IntPtr language, IntPtr moduleInfo,
+                                                            IntPtr dllPath, IntPtr appHandle);
         private delegate bool ModuleCloseHandler(IntPtr p1, IntPtr p2, IntPtr p3);
     }
 }
